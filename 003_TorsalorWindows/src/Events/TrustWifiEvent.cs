@@ -1,0 +1,9 @@
+using Torsalor.Windows.Models;
+
+namespace Torsalor.Windows.Events
+{
+  /// <summary>
+  /// Signal with no payload, run for every subscriber in subscription order.
+  /// </summary>
+  public class TrustWifiEvent : PubSubEvent { }
+}

@@ -55,6 +55,14 @@ namespace Torsalor.Net
             nic = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n => n.Id.Equals(id));
         }
 
+        /// <summary>
+        /// True when any adapter of that type is present.
+        /// </summary>
+        public static bool ConnectionTypeAvailable(ConnectionType type)
+        {
+            return NetworkInterface.GetAllNetworkInterfaces().Any(nic => nic.GetConnectionType() == type);
+        }
+
         public static ConnectionType GetConnectionType(this NetworkInterface nic)
         {
             switch (nic.NetworkInterfaceType)

@@ -18,7 +18,7 @@ namespace Torsalor.OpenVPN
     {
         private const string HoldMessage = "Waiting for hold release";
         private const string PasswordRequiredMessage = "Need 'Auth' username/password";
-        private const string PasswordAuthFailedMessage = "Verification Failed: 'Auth'";
+        private const string PasswordAuthFailedMessage = "Verification Failed";
         private const string ConnectedMessage = "Connected";
         private const string ReconnectingMessage = "Reconnecting";
         private const string ExitingMessage = "Exiting";

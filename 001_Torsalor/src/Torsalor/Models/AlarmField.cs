@@ -1,0 +1,9 @@
+namespace Torsalor.Models
+{
+    /// <summary>
+    /// One of the top fields of an alarm summary.
+    /// </summary>
+    public class AlarmField
+    {
+    }
+}

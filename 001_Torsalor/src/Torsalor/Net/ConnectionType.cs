@@ -1,0 +1,10 @@
+namespace Torsalor.Net
+{
+    public enum ConnectionType
+    {
+        Ethernet,
+        WiFi,
+        Data,
+        Unknown
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Torsalor.OpenVPN;
+using Xunit;
+
+namespace Torsalor.Tests
+{
+    [Collection("OpenVPN")]
+    public class OpenVPNManagementClientTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
+        [Fact]
+        public void DrivesTheTunnelThroughTheManagementPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 52025);
+            listener.Start();
+            var client = new OpenVPNManagementClient();
+            var events = new BlockingCollection<string>();
+            client.HoldReceived += (s, e) => { events.Add("hold"); client.EnableState(); client.HoldRelease(); };
+            client.PasswordRequired += (s, e) => { events.Add("password"); client.Login(new NetworkCredential("user", "secret")); };
+            client.Connected += (s, e) => events.Add("connected");
+            client.AuthFailed += (s, e) => events.Add("authfailed");
+            client.Disconnected += (s, e) => events.Add("disconnected");
+
+            try
+            {
+                client.Connect();
+                using (var peer = listener.AcceptTcpClient())
+                using (var stream = peer.GetStream())
+                using (var reader = new StreamReader(stream))
+                {
+                    stream.ReadTimeout = (int)Wait.TotalMilliseconds;
+                    void Say(string line)
+                    {
+                        var bytes = System.Text.Encoding.ASCII.GetBytes(line + Environment.NewLine);
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                    string Next() => events.TryTake(out var name, Wait) ? name : "timeout";
+
+                    Say(">HOLD:Waiting for hold release:0");
+                    Assert.Equal("hold", Next());
+                    Assert.Equal("state on", reader.ReadLine());
+                    Assert.Equal("hold release", reader.ReadLine());
+
+                    Say(">PASSWORD:Need 'Auth' username/password");
+                    Assert.Equal("password", Next());
+                    Assert.Equal("username \"Auth\" user", reader.ReadLine());
+                    Assert.Equal("password \"Auth\" secret", reader.ReadLine());
+
+                    Say(">STATE:1607000000,CONNECTED,SUCCESS,10.8.0.2,198.51.100.7");
+                    Assert.Equal("connected", Next());
+
+                    Say(">PASSWORD:Verification Failed: 'Auth'");
+                    Assert.Equal("authfailed", Next());
+
+                    Say(">STATE:1607000001,EXITING,SIGTERM,,");
+                    Assert.Equal("disconnected", Next());
+                    Assert.False(client.IsConnected);
+                }
+            }
+            finally
+            {
+                client.Disconnect();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectThrowsWhenNothingListens()
+        {
+            Assert.ThrowsAny<SocketException>(() => new OpenVPNManagementClient().Connect());
+        }
+    }
+}

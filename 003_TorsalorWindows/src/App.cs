@@ -51,6 +51,15 @@ namespace Torsalor.Windows
         internal static Mutex ApplicationMutex { get; private set; }
         internal static int ApplicationMessage { get; private set; }
 
+        /// <summary>
+        /// The wParam values posted to a running instance: show its window, or close it.
+        /// </summary>
+        internal enum Message
+        {
+            ShowMainWindow = Constants.TorsalorShow,
+            Close = Constants.TorsalorClose
+        }
+
 
         // ========================================================================================
         // Constructors 

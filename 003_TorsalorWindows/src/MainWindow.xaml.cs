@@ -25,6 +25,7 @@ using Torsalor.Windows.Utilities;
 using Torsalor.Windows.ViewModels;
 using Microsoft.Identity.Client;
 using XamlAnimatedGif;
+using Logger = Torsalor.Logging.Logger;
 using FontStyle = System.Drawing.FontStyle;
 using WindowState = System.Windows.WindowState;
 
@@ -345,7 +346,7 @@ namespace Torsalor.Windows
                         string.Format(Properties.Resources.Message_DownloadUpdate, serverVersion),
                         Properties.Resources.Button_Yes,
                         Properties.Resources.Button_No);
-                    if (result == DialogEvent.DialogResult.Yes)
+                    if (result == DialogModelResult.Primary)
                     {
                         onUpdate(data.url);
                     }

@@ -554,7 +554,7 @@ namespace Torsalor.Windows.ViewModels
             LoadSettings();
             // This is set after LoadSettings so that OnPropertyChanged recomputes the trust
             // options from the freshly loaded Autopilot value.
-            WifiAvailable = Connections.ConnectionTypeAvailable(ConnectionType.WIFI);
+            WifiAvailable = Connections.ConnectionTypeAvailable(ConnectionType.WiFi);
 
             NavigateEvent.Publish<AdvancedSettingsViewModel>();
         }

@@ -922,7 +922,7 @@ namespace Torsalor.Windows.ViewModels
 			// The WLAN client exists only when a Wi-Fi adapter is present. A null client is
 			// allowed in the using block, and the Wi-Fi case then leaves login true.
 			WlanClient client = null;
-			if (Connections.ConnectionTypeAvailable(ConnectionType.Wifi))
+			if (Connections.ConnectionTypeAvailable(ConnectionType.WiFi))
 				client = new WlanClient();
 
 			Log.Write($"Interface Type: {currentInterface.NetworkInterfaceType}", "autopilot");
@@ -958,17 +958,17 @@ namespace Torsalor.Windows.ViewModels
 					ConnectionType connectionType = Connections.GetConnectionType(currentInterface);
 					switch (connectionType)
 					{
-						case ConnectionType.Cabled:
+						case ConnectionType.Ethernet:
 							if (Settings.AutopilotTrustCabled)
 								login = false;
 							break;
 
-						case ConnectionType.Cellular:
+						case ConnectionType.Data:
 							if (Settings.AutopilotTrustMobile)
 								login = false;
 							break;
 
-						case ConnectionType.Wifi:
+						case ConnectionType.WiFi:
 							AutopilotWifi = AutopilotAvailable && TrustNetworkAvailable;
 							if (client != null)
 							{

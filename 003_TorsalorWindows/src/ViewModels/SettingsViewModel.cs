@@ -350,7 +350,7 @@ namespace Torsalor.Windows.ViewModels
 
                 // Any '+' left in the body is replaced with %20, because a mailto body keeps '+'
                 // literally instead of reading it as a space.
-                Process.Start("mailto:support@vpn-app.example?subject=" + this["Email_Support_Subject"] + "&body=" + body.UrlEncode().Replace("+", "%20"));
+                Process.Start("mailto:" + Constants.SupportEmail + "?subject=" + this["Email_Support_Subject"] + "&body=" + body.UrlEncode().Replace("+", "%20"));
             }
             catch (Exception ex)
             {

@@ -68,7 +68,7 @@ namespace Torsalor.Windows.ViewModels
         {
             // With no wireless connection or no connected interface, nothing is set and the screen
             // is not shown. Only the first connected interface is used.
-            if (Connections.ConnectionTypeAvailable(ConnectionType.Wireless))
+            if (Connections.ConnectionTypeAvailable(ConnectionType.WiFi))
             {
                 using (WlanClient wlanClient = new WlanClient())
                 {

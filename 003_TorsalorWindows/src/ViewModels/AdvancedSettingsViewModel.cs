@@ -415,7 +415,7 @@ namespace Torsalor.Windows.ViewModels
             Settings.Autopilot = Autopilot;
             // Mobile trust is always saved as off, because no property here can turn it on.
             Settings.AutopilotTrustMobile = false;
-            Settings.AutopilotTrustCabled = WifiAvailable && AutopilotTrustCabled;
+            Settings.AutopilotTrustCabled = AutopilotTrustCabled;
 
             // Save trusted wifi networks
             if(Settings.AutopilotTrustWifiNetworks == null)

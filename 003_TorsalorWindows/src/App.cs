@@ -391,8 +391,9 @@ namespace Torsalor.Windows
 
                     EventAggregator.Instance.Get<DialogEvent>().Publish("PELDETO", Torsalor.Windows.Properties.Resources.Message_IPBlacklisted, Torsalor.Windows.Properties.Resources.Button_Quit, null);
 
-                    // Just close the application
-                    Shutdown();
+                    // Just close the application; API errors arrive on pool threads, and Shutdown
+                    // must run on the UI thread.
+                    Dispatcher.Invoke(() => Shutdown());
                     break;
                 default:
                     Logger.DefaultInstance.Write("Unhandled API Error Response");

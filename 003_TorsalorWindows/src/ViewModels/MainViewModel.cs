@@ -1560,6 +1560,8 @@ namespace Torsalor.Windows.ViewModels
 			SelectedServer = null;
 			Servers.Clear();
 			User = null;
+			// The next sign-in must see its policy as new, or it would be published as no policy.
+			_policy = null;
 			ManagePolicies();
 			ManageCyberAlarm();
 			ManageAutopilot();

@@ -22,8 +22,11 @@ namespace Torsalor.Clients
         public event EventHandler<TorsalorErrorEventArgs> TorsalorError;
         public event EventHandler<TokenEventArgs> TokenRequested;
 
+        /// <summary>
+        /// The API host is the one the app's autopilot judges the network by; /api= overrides it.
+        /// </summary>
         public TorsalorApiClient()
-            : base(new Uri("https://api.vpnvendor.example/"))
+            : base(new Uri("https://api1.peldeto.com/"))
         {
         }
 

@@ -32,6 +32,8 @@ namespace Torsalor.Windows.Pages {
             // A context menu is not part of the button's visual tree, so it does not inherit the
             // item's data context. Copy it so the menu's bindings act on this item.
             button.ContextMenu.DataContext = button.DataContext;
+            // Opened through IsOpen, the menu gets no PlacementTarget of its own, and its bindings read the button's Tag through it.
+            button.ContextMenu.PlacementTarget = button;
             // A second click on the same button closes the open menu.
             button.ContextMenu.IsOpen = !button.ContextMenu.IsOpen;
         }

@@ -47,7 +47,6 @@ namespace Torsalor.Updater
         private bool Download(string url, string fileName)
         {
             SetOperation("Downloading update...");
-            SetProgress(null, 1);
             var request = WebRequest.Create(url);
             using (var response = request.GetResponse())
             using (var input = response.GetResponseStream())
@@ -74,7 +73,6 @@ namespace Torsalor.Updater
         private bool WaitForExecutable()
         {
             SetOperation($"Waiting for {ExecutableName} to close...");
-            SetProgress(null, 1);
             while (!string.IsNullOrEmpty(ExecutableName))
             {
                 var processes = Process.GetProcessesByName(ExecutableName);
@@ -90,7 +88,6 @@ namespace Torsalor.Updater
         private bool Install(string fileName)
         {
             SetOperation("Installing update...");
-            SetProgress(null, 1);
             // Not through the shell: the installer is saved under a name such as Update.tmp.
             using (var process = Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = false }))
             {
@@ -103,6 +100,8 @@ namespace Torsalor.Updater
         {
             Operation = operation;
             OperationChanged?.Invoke(this, EventArgs.Empty);
+            // A new step starts with its progress unknown.
+            SetProgress(null, 1);
         }
 
         private void SetProgress(int? count, int total)

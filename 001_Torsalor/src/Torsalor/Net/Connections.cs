@@ -72,7 +72,7 @@ namespace Torsalor.Net
                 case NetworkInterfaceType.Wireless80211:
                     return ConnectionType.WiFi;
                 // Both mobile-broadband types map to Data; anything else is Unknown.
-                case NetworkInterfaceType.Wman:
+                case NetworkInterfaceType.Wwanpp2:
                 case NetworkInterfaceType.Wwanpp:
                     return ConnectionType.Data;
                 default:

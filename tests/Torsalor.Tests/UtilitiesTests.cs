@@ -1,6 +1,8 @@
+using System.Net.NetworkInformation;
 using System.Security;
 using Newtonsoft.Json;
 using Torsalor.Models;
+using Torsalor.Net;
 using Torsalor.OpenVPN;
 using Torsalor.Utilities;
 using Xunit;
@@ -31,6 +33,20 @@ namespace Torsalor.Tests
         }
 
         [Fact]
+        public void MobileBroadbandAdaptersAreData()
+        {
+            Assert.Equal(ConnectionType.Data, new Adapter(NetworkInterfaceType.Wwanpp).GetConnectionType());
+            Assert.Equal(ConnectionType.Data, new Adapter(NetworkInterfaceType.Wwanpp2).GetConnectionType());
+            Assert.Equal(ConnectionType.Unknown, new Adapter(NetworkInterfaceType.Wman).GetConnectionType());
+        }
+
+        private sealed class Adapter : NetworkInterface
+        {
+            public Adapter(NetworkInterfaceType type) { NetworkInterfaceType = type; }
+            public override NetworkInterfaceType NetworkInterfaceType { get; }
+        }
+
+        [Fact]
         public void FormatBytesPicksTheLargestWholeUnit()
         {
             Assert.Equal("0 B", 0L.FormatBytes());
@@ -39,7 +55,7 @@ namespace Torsalor.Tests
         }
 
         [Fact]
-        public void EmailLoginRequestSerializesItsPasswordAsText()
+        public void EmailLoginRequestSerializesItsPasswordAsTextAndKeepsIt()
         {
             var password = new SecureString();
             foreach (var c in "p@ss") { password.AppendChar(c); }
@@ -47,7 +63,8 @@ namespace Torsalor.Tests
             var json = JsonConvert.SerializeObject(new EmailLoginRequest("user@vpn.test", password));
 
             Assert.Equal("{\"email\":\"user@vpn.test\",\"password\":\"p@ss\"}", json);
-            Assert.Throws<System.ObjectDisposedException>(() => password.Length);
+            // The caller's password stays usable after it was sent.
+            Assert.Equal(4, password.Length);
         }
     }
 }

@@ -63,8 +63,7 @@ namespace Torsalor.Windows.ViewModels
         private async void OnLogin()
         {
             Events.Get<LoadingEvent>().Publish(Resources.Message_LoggingIn);
-            // The request disposes the password it sends, so it gets a copy and the box stays usable.
-            await SignIn(Api.AuthEmail(Email, Password.Copy()));
+            await SignIn(Api.AuthEmail(Email, Password));
         }
 
         private async void OnMicrosoftLogin()

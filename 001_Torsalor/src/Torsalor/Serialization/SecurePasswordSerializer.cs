@@ -18,9 +18,6 @@ namespace Torsalor.Serialization
 			if (value is SecureString password)
 			{
 				password.DecryptSecureString(writer.WriteValue);
-				// Disposes the serialized SecureString, so the caller's instance becomes unusable
-				// after serialization.
-				password.Dispose();
 			}
 		}
 

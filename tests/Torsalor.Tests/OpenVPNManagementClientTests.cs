@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Torsalor.OpenVPN;
 using Xunit;
 
@@ -21,7 +22,7 @@ namespace Torsalor.Tests
             var client = new OpenVPNManagementClient();
             var events = new BlockingCollection<string>();
             client.HoldReceived += (s, e) => { events.Add("hold"); client.EnableState(); client.HoldRelease(); };
-            client.PasswordRequired += (s, e) => { events.Add("password"); client.Login(new NetworkCredential("user", "secret")); };
+            client.PasswordRequired += (s, e) => { events.Add("password"); client.Login(new NetworkCredential("user", "my \"pass\" word")); };
             client.Connected += (s, e) => events.Add("connected");
             client.AuthFailed += (s, e) => events.Add("authfailed");
             client.Disconnected += (s, e) => events.Add("disconnected");
@@ -34,22 +35,27 @@ namespace Torsalor.Tests
                 using (var reader = new StreamReader(stream))
                 {
                     stream.ReadTimeout = (int)Wait.TotalMilliseconds;
-                    void Say(string line)
+                    void Send(string text)
                     {
-                        var bytes = System.Text.Encoding.ASCII.GetBytes(line + Environment.NewLine);
+                        var bytes = System.Text.Encoding.ASCII.GetBytes(text);
                         stream.Write(bytes, 0, bytes.Length);
                     }
+                    void Say(string line) => Send(line + Environment.NewLine);
                     string Next() => events.TryTake(out var name, Wait) ? name : "timeout";
 
-                    Say(">HOLD:Waiting for hold release:0");
+                    // A line that arrives in two pieces, a pass apart, is read whole.
+                    Send(">HOLD:Waiting for ");
+                    Thread.Sleep(1500);
+                    Say("hold release:0");
                     Assert.Equal("hold", Next());
                     Assert.Equal("state on", reader.ReadLine());
                     Assert.Equal("hold release", reader.ReadLine());
 
                     Say(">PASSWORD:Need 'Auth' username/password");
                     Assert.Equal("password", Next());
-                    Assert.Equal("username \"Auth\" user", reader.ReadLine());
-                    Assert.Equal("password \"Auth\" secret", reader.ReadLine());
+                    // Quoted, so a space or a quote stays inside the password.
+                    Assert.Equal("username \"Auth\" \"user\"", reader.ReadLine());
+                    Assert.Equal("password \"Auth\" \"my \\\"pass\\\" word\"", reader.ReadLine());
 
                     Say(">STATE:1607000000,CONNECTED,SUCCESS,10.8.0.2,198.51.100.7");
                     Assert.Equal("connected", Next());
@@ -60,6 +66,42 @@ namespace Torsalor.Tests
                     Say(">STATE:1607000001,EXITING,SIGTERM,,");
                     Assert.Equal("disconnected", Next());
                     Assert.False(client.IsConnected);
+                }
+            }
+            finally
+            {
+                client.Disconnect();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConnectAgainLeavesOnlyTheNewSession()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 52025);
+            listener.Start();
+            var client = new OpenVPNManagementClient();
+            int disconnected = 0;
+            client.Disconnected += (s, e) => Interlocked.Increment(ref disconnected);
+
+            try
+            {
+                client.Connect();
+                using (listener.AcceptTcpClient())
+                {
+                    // The first session's thread is in its pause between passes.
+                    Thread.Sleep(300);
+                    client.Connect();
+                    using (var peer = listener.AcceptTcpClient())
+                    {
+                        // It wakes while the second session is open.
+                        Thread.Sleep(1500);
+                        var bytes = System.Text.Encoding.ASCII.GetBytes(">STATE:1607000001,EXITING,SIGTERM,," + Environment.NewLine);
+                        peer.GetStream().Write(bytes, 0, bytes.Length);
+                        Thread.Sleep(3000);
+
+                        Assert.Equal(1, Volatile.Read(ref disconnected));
+                    }
                 }
             }
             finally

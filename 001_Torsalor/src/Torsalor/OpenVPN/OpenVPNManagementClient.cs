@@ -46,7 +46,8 @@ namespace Torsalor.OpenVPN
 
         public void Connect()
         {
-            // Drops any previous session first; the old thread ends once IsConnected turns false.
+            // Drops any previous session first; the old thread ends at its next pass, leaving the
+            // queue and Disconnected to the new session.
             this.Disconnect();
 
             Logger.DefaultInstance.Write("Connecting OpenVPN management client.", "openvpn");
@@ -55,7 +56,7 @@ namespace Torsalor.OpenVPN
             this._openVPNTcpClient = new TcpClient("localhost", 52025);
             this._openVPNStream = _openVPNTcpClient.GetStream();
 
-            this._openVPNThread = new Thread(OpenVPNThread) { Name = "OpenVPNThread" };
+            this._openVPNThread = new Thread(OpenVPNThread) { Name = "OpenVPNThread", IsBackground = true };
             this._openVPNThread.Start();
         }
 
@@ -91,9 +92,12 @@ namespace Torsalor.OpenVPN
         public void Login(NetworkCredential credential)
         {
             // Username is queued before password, and the queue keeps that order.
-            this.Send("username \"Auth\" " + credential.UserName);
-            this.Send("password \"Auth\" " + credential.Password);
+            this.Send("username \"Auth\" " + Quote(credential.UserName));
+            this.Send("password \"Auth\" " + Quote(credential.Password));
         }
+
+        // The management interface splits a command on spaces outside double quotes, where '\' escapes.
+        private static string Quote(string value) => "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 
         private void Send(string command)
         {
@@ -107,10 +111,11 @@ namespace Torsalor.OpenVPN
         {
             try
             {
-                while (this.IsConnected)
-                {
-                    string data = string.Empty;
+                // A line that is not complete yet is kept for the next pass.
+                string data = string.Empty;
 
+                while (this.IsConnected && this._openVPNThread == Thread.CurrentThread)
+                {
                     // Status read
                     while (this._openVPNStream.DataAvailable)
                     {
@@ -180,6 +185,7 @@ namespace Torsalor.OpenVPN
                             // MessageReceived.
                             Logger.DefaultInstance.Write($"<- {message}", "openvpn");
                             this.MessageReceived?.Invoke(this, new OpenVPNMessageEventArgs(message));
+                            data = string.Empty;
                             // Stops after one line so a queued command can be sent between reads.
                             break;
                         }
@@ -218,6 +224,9 @@ namespace Torsalor.OpenVPN
                 // end the session here rather than escaping the thread.
                 Logger.DefaultInstance.Write(ex.GetType().Name + ": " + ex.Message, "openvpn");
             }
+
+            // A session that a newer Connect replaced leaves the queue and Disconnected to that one.
+            if (this._openVPNThread != null && this._openVPNThread != Thread.CurrentThread) { return; }
 
             lock (this.CommandQueue)
             {

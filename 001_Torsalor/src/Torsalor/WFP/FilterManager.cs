@@ -73,13 +73,12 @@ namespace Torsalor.WFP
 			// Create our sublayer.
 			IntPtr subLayer = IntPtr.Zero;
 			// Unmanaged copy of the sublayer key for FwpmSubLayerGetByKey0, which takes it by
-			// pointer. It is released with FreeHGlobal near the end, but the early returns below
-			// skip that release.
+			// pointer. It is released with FreeHGlobal near the end, and by the early returns below.
 			IntPtr sublayerGuidPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid)));
 			Marshal.StructureToPtr(subLayerKey, sublayerGuidPtr, false);
 
 			// Check for existing sublayer.
-			if (NativeMethods.FwpmSubLayerGetByKey0(_dnsHandle, ref sublayerGuidPtr, ref subLayer) == 0)
+			if (NativeMethods.FwpmSubLayerGetByKey0(_dnsHandle, sublayerGuidPtr, ref subLayer) == 0)
 			{
 				NativeMethods.FwpmFreeMemory0(ref subLayer);
 			}
@@ -100,7 +99,7 @@ namespace Torsalor.WFP
 				hr = NativeMethods.FwpmSubLayerAdd0(_dnsHandle, ref dnsSubLayer, IntPtr.Zero);
 				// Already-exists is not an error here, because another session may have added the
 				// same sublayer in the meantime.
-				if (hr != FwpEventAlreadyExists && CheckError(hr, "Unable to add WFP sublayer.", ref _dnsHandle)) return hr;
+				if (hr != FwpEventAlreadyExists && CheckError(hr, "Unable to add WFP sublayer.", ref _dnsHandle)) { Marshal.FreeHGlobal(sublayerGuidPtr); return hr; }
 			}
 
 			// Добави app id filtering.
@@ -109,7 +108,7 @@ namespace Torsalor.WFP
 			// The app id blob is allocated by WFP and must be released with FwpmFreeMemory0, not
 			// FreeHGlobal.
 			hr = NativeMethods.FwpmGetAppIdFromFileName0(executablePath, ref appId);
-			if (CheckError(hr, $"Unable to get byte blob for executable '{executablePath}'.", ref _dnsHandle)) return hr;
+			if (CheckError(hr, $"Unable to get byte blob for executable '{executablePath}'.", ref _dnsHandle)) { Marshal.FreeHGlobal(sublayerGuidPtr); return hr; }
 
 			// A fixed two-slot array. The filters that follow reuse it and only rewrite slot 1 or
 			// shrink numFilterConditions.
@@ -238,7 +237,7 @@ namespace Torsalor.WFP
 			Marshal.StructureToPtr(subLayerKey, sublayerGuidPtr, false);
 
 			// Check for existing sublayer.
-			if (NativeMethods.FwpmSubLayerGetByKey0(_trafficHandle, ref sublayerGuidPtr, ref subLayer) == 0)
+			if (NativeMethods.FwpmSubLayerGetByKey0(_trafficHandle, sublayerGuidPtr, ref subLayer) == 0)
 			{
 				NativeMethods.FwpmFreeMemory0(ref subLayer);
 			}
@@ -257,7 +256,7 @@ namespace Torsalor.WFP
 				};
 
 				hr = NativeMethods.FwpmSubLayerAdd0(_trafficHandle, ref securitySubLayer, IntPtr.Zero);
-				if (hr != FwpEventAlreadyExists && CheckError(hr, "Unable to add WFP sublayer.", ref _trafficHandle)) return hr;
+				if (hr != FwpEventAlreadyExists && CheckError(hr, "Unable to add WFP sublayer.", ref _trafficHandle)) { Marshal.FreeHGlobal(sublayerGuidPtr); return hr; }
 			}
 
 			// Добави app id filtering.
@@ -292,8 +291,12 @@ namespace Torsalor.WFP
 			{
 				IntPtr appId = IntPtr.Zero;
 				hr = NativeMethods.FwpmGetAppIdFromFileName0(executable, ref appId);
-				// Returning here skips freeing sublayerGuidPtr and conditionsPtr.
-				if (CheckError(hr, $"Unable to get byte blob for executable '{executable}'.", ref _trafficHandle)) return hr;
+				if (CheckError(hr, $"Unable to get byte blob for executable '{executable}'.", ref _trafficHandle))
+				{
+					Marshal.FreeHGlobal(sublayerGuidPtr);
+					Marshal.FreeHGlobal(conditionsPtr);
+					return hr;
+				}
 
 				// Всички заявки освен DNS заявките на порт 53.
 				conditions[0].fieldKey = FwpmConditionIPRemotePort;
@@ -390,6 +393,9 @@ namespace Torsalor.WFP
 					ulong allowNetworkFilterId = 0;
 					hr = NativeMethods.FwpmFilterAdd0(_trafficHandle, ref filter, IntPtr.Zero, ref allowNetworkFilterId);
 					CheckError(hr, "Unable to add allow filter for interface.", ref _trafficHandle);
+
+					Marshal.FreeHGlobal(luidGuidNativePtr);
+					Marshal.FreeHGlobal(luidValuePtr);
 				}
 			}
 

@@ -26,7 +26,7 @@ namespace Torsalor.WFP.Native
 		[DllImport("FWPUClnt.dll")]
 		public static extern uint FwpmSubLayerGetByKey0(
 			[In] IntPtr engineHandle,
-			ref IntPtr key,
+			[In] IntPtr key,
 			ref IntPtr subLayer);
 
 		[DllImport("FWPUClnt.dll")]

@@ -76,7 +76,12 @@ namespace Torsalor.Service
 				try
 				{
 					Logger.DefaultInstance.Write("Service: Attempting to start...");
-					Service.Start();
+					// A start that is still pending from an earlier attempt is waited for, not started again.
+					Service.Refresh();
+					if (Service.Status == ServiceControllerStatus.Stopped)
+					{
+						Service.Start();
+					}
 					// Each attempt waits up to 20 seconds, so a full failure can block the caller
 					// for about a minute plus the start calls.
 					Service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(20));

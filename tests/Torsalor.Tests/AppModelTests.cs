@@ -95,6 +95,22 @@ namespace Torsalor.Tests
         }
 
         [Fact]
+        public void ServerModelsEqualByNameAndFlagsHashAlike()
+        {
+            ServerModel Server(string ip) => ServerModel.FromServerResponse(new ServerResponse
+            {
+                country_name = "Germany",
+                city = "Berlin",
+                ip = ip,
+                location = new Point { coordinates = new[] { 13.4m, 52.5m } }
+            });
+
+            // The same server under another address is one entry in a set.
+            Assert.Equal(Server("198.51.100.1"), Server("198.51.100.2"));
+            Assert.Single(new System.Collections.Generic.HashSet<ServerModel> { Server("198.51.100.1"), Server("198.51.100.2") });
+        }
+
+        [Fact]
         public void UserModelReadsStringFlagsAndPlanStatus()
         {
             var plan = new PlanResponse { name = "Premium", is_unlimited = 1, is_trial = 0, status = "Active", next_due_date = "2027-03-01" };

@@ -117,7 +117,7 @@ namespace Torsalor.Windows.Models
                 result = result * -1521134295 + ApplyPolicy.GetHashCode();
                 result = result * -1521134295 + SystemStartup.GetHashCode();
                 result = result * -1521134295 + Autopilot.GetHashCode();
-                result = result * -1521134295 + EqualityComparer<string[]>.Default.GetHashCode(AutopilotTrustedNetworks);
+                result = result * -1521134295 + (AutopilotTrustedNetworks == null ? 0 : string.Join("\n", AutopilotTrustedNetworks).GetHashCode());
                 result = result * -1521134295 + AutopilotTrustCabled.GetHashCode();
                 result = result * -1521134295 + AllowAdvancedSettings.GetHashCode();
                 result = result * -1521134295 + AllowQuit.GetHashCode();

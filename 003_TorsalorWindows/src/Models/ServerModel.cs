@@ -166,7 +166,7 @@ namespace Torsalor.Windows.Models
 
     public override int GetHashCode()
     {
-      return -419837636 + EqualityComparer<string>.Default.GetHashCode(IP);
+      return -419837636 + EqualityComparer<string>.Default.GetHashCode(Name);
     }
 
     public override string ToString()

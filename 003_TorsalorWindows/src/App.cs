@@ -110,6 +110,21 @@ namespace Torsalor.Windows
                 appMessage = 0;
             }
 
+            // Upgrade copies user settings from the previous application version, so it runs before
+            // the arguments and the checks below set any of them.
+            bool firstRun = Settings.FirstRun;
+            if (firstRun)
+            {
+                try
+                {
+                    Settings.Upgrade();
+                }
+                catch (Exception ex)
+                {
+                    Logger.DefaultInstance.Write("First run: Failed to upgrade settings: " + ex.Message);
+                }
+            }
+
             // Parse any given arguments
             foreach (string argument in e.Args)
             {
@@ -226,15 +241,16 @@ namespace Torsalor.Windows
             try
             {
                 // Get path from Registry
-                var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                using (var hiveKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 // If the key is missing, the default folder next to the executable stays in use.
-                baseKey = baseKey.OpenSubKey(@"SOFTWARE\OpenVPN");
-                if (baseKey != null)
+                using (var baseKey = hiveKey.OpenSubKey(@"SOFTWARE\OpenVPN"))
                 {
-                    // A missing config_dir value makes GetValue return null, and ToString then
-                    // throws; the catch below keeps the default path.
-                    ovpnConfigRoot = baseKey.GetValue("config_dir").ToString();
-                    baseKey.Close();
+                    if (baseKey != null)
+                    {
+                        // A missing config_dir value makes GetValue return null, and ToString then
+                        // throws; the catch below keeps the default path.
+                        ovpnConfigRoot = baseKey.GetValue("config_dir").ToString();
+                    }
                 }
                 
             }
@@ -264,13 +280,10 @@ namespace Torsalor.Windows
             // This is important because the tokens that were stored by the old app needed to be migrated to the new secure credentials
             // store, where the keys are only accessible by the operating user.
 
-            if (Settings.FirstRun)
+            if (firstRun)
             {
                 try
                 {
-                    // Upgrade copies user settings from the previous application version before
-                    // the token is migrated.
-                    Settings.Upgrade();
                     string tokenPath = Path.Combine(Path.GetDirectoryName(thisAssemblyInfo.Location), "Data", "TORSALOR.token");
                     if (File.Exists(tokenPath))
                     {

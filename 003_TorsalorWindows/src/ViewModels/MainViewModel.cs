@@ -767,7 +767,7 @@ namespace Torsalor.Windows.ViewModels
 							// server, so the connecting animation is kept.
 							if (!ManageConnection && lastAnimationName != "toggle-disconnecting")
 								AnimationEvent.Publish("toggle-on-to-disconnecting", "toggle-disconnecting");
-							else
+							else if (ManageConnection)
 								AnimationEvent.Publish("toggle-connecting");
 							break;
 					}
@@ -1046,7 +1046,7 @@ namespace Torsalor.Windows.ViewModels
 
 		private void PolicyThread()
 		{
-			while (_policyThread != null)
+			while (_policyThread != null && _policyThread == Thread.CurrentThread)
 			{
 				_policyUpdate = false;
 				Log.Write("Checking policy for user.", "policy");

@@ -338,8 +338,8 @@ namespace Torsalor.Windows.ViewModels
         {
             CyberAlarmAvailable = obj.HasAlarms;
             HasB2B = obj.IsB2B;
-            // Only users with business access have the business filter reset.
-            if (obj.IsB2B)
+            // Users without business access, who have no business filter to see, have it reset.
+            if (!obj.IsB2B)
             {
                 FilterB2B = false;
             }

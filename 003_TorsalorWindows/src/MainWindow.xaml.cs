@@ -109,9 +109,8 @@ namespace Torsalor.Windows
             {
                 OnOpen();
             };
-            _notifyIcon.Text = Title;
-
             InitializeComponent();
+            _notifyIcon.Text = Title;
 
             AnimationBehavior.AddAnimationCompletedHandler(
                 TorsalorAnimationView,

@@ -230,13 +230,13 @@ namespace Torsalor.Windows.Controls
 
         /// <summary>
         /// Foreground is copied once into BadgeForeground and ImageBrush, not bound, so later
-        /// Foreground changes do not reach them. Being local values, these copies also take
-        /// precedence over any style setter for those two properties.
+        /// Foreground changes do not reach them. The copies are current values, not local ones,
+        /// so style setters and markup for those two properties still apply.
         /// </summary>
         public IconButton()
         {
-            BadgeForeground = Foreground;
-            ImageBrush = Foreground;
+            SetCurrentValue(BadgeForegroundProperty, Foreground);
+            SetCurrentValue(ImageBrushProperty, Foreground);
         }
     }
 }

@@ -17,9 +17,10 @@ namespace Torsalor.Windows.Pages {
         public CyberAlarmPage(CyberAlarmViewModel model = null) : base(model ?? new CyberAlarmViewModel()) {
             this.InitializeComponent();
 
-            // The images are drawn only from property changes. The constructor draws nothing, so
-            // they stay empty until a listed property is raised.
+            // The images are drawn now and again on each listed property change.
             this.Model.PropertyChanged += this.OnModelPropertyChanged;
+
+            this.UpdateStatus();
         }
 
         /// <summary>
